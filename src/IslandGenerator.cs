@@ -65,12 +65,12 @@ public class IslandGenerator : MonoBehaviour
 
         menu = GameObject.Find("Menu").GetComponent<MenuManager>();
 
-        pools = new Pool[(int)Cell.eType.Count];
-        pools[(int)Cell.eType.Totem] = new Pool(200, totem);
+        pools = new Pool[(int)Cell.eType.NumTypes];
+        pools[(int)Cell.eType.Sapling] = new Pool(200, totem);
         pools[(int)Cell.eType.Watchman] = new Pool(5, watchman);
         pools[(int)Cell.eType.Hunter] = new Pool(5, hunter);
         pools[(int)Cell.eType.Hound] = new Pool(20, hound);
-        pools[(int)Cell.eType.TotemShadow] = new Pool(5, totemShadow);
+        pools[(int)Cell.eType.Player] = new Pool(5, totemShadow);
         pools[(int)Cell.eType.Cairn] = new Pool(5, cairn);
         pools[(int)Cell.eType.Obelisk] = new Pool(5, obelisk);
         pools[(int)Cell.eType.fxThresholdRipple] = new Pool(5, fxThresholdRipple);
@@ -810,9 +810,9 @@ public class IslandGenerator : MonoBehaviour
                     string lore = null;
 
                     if (c.energy >= 2f - 0.05f)
-                        lore = menu.GetCurrentSave().FindLore(menu.GetActiveIsland(), Save.LoreTarget.eTarget.Obelisk);
+                        lore = menu.GetCurrentSave().FindLore(menu.GetActiveIsland(), 0);
                     else
-                        lore = menu.GetCurrentSave().FindLore(menu.GetActiveIsland(), Save.LoreTarget.eTarget.ObeliskGlow);
+                        lore = menu.GetCurrentSave().FindLore(menu.GetActiveIsland(), 1);
 
                     menu.RequestMessage(c, lore);
                     break;
@@ -977,14 +977,14 @@ public class IslandGenerator : MonoBehaviour
 
                 // A ripple plays once for each of 0.5, 1.5 and 2.5 crossed upward in this call.
                 if (c.energy > 0.5f && before < 0.5f)
-                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity);
+                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity, gameObject.transform);
 
                 if (c.energy > 1.5f && before < 1.5f)
-                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity);
+                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity, gameObject.transform);
 
                 if (c.energy > 2.5f && before < 2.5f)
                 {
-                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity);
+                    menu.fx.TriggerOneShot(Cell.eType.fxThresholdRipple, pos, Quaternion.identity, gameObject.transform);
                     menu.SetTutorialComplete(TutorialMessage.eTip.Upgrade123);
                 }
 

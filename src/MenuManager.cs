@@ -2329,11 +2329,11 @@ public class MenuManager : MonoBehaviour
 		// match the enum values.
 		TutorialMessage.eTip currentTipClass = (TutorialMessage.eTip)GetCurrentSave().tutorialStage;
 		bool movingOrNotTutorial = (currentTipClass 
-			!= TutorialMessage.eTip.eTipAiming)
-			&& (currentTipClass != TutorialMessage.eTip.mouse)
-			&& (currentTipClass != TutorialMessage.eTip.keyboard)
-			&& (currentTipClass != TutorialMessage.eTip.eTipShowingSkill)
-			&& (currentTipClass != TutorialMessage.eTip.eTipShowingZoom);
+			!= TutorialMessage.eTip.LMB)
+			&& (currentTipClass != TutorialMessage.eTip.RMB)
+			&& (currentTipClass != TutorialMessage.eTip.Upgrade123)
+			&& (currentTipClass != TutorialMessage.eTip.StackRocks)
+			&& (currentTipClass != TutorialMessage.eTip.AimAtSkull);
 		// These tips complete by themselves after 5 s on screen. The listed ones wait for the
 		// player's action.
 		if(movingOrNotTutorial)

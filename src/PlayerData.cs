@@ -380,11 +380,3 @@ public class SaveGame
             InitStory();
     }
 }
-
-[System.Serializable]
-public class TimeEntry
-{
-    public float time;
-    public float difficulty;
-    public int seed;
-}

@@ -514,7 +514,7 @@ public class PlayerPicker : MonoBehaviour
                         {
                             // Anything other than Empty on the line of sight turns the magnet pull
                             // off.
-                            if (menu.isle.TestLineOfSight(transform.position, tgtCell) != Cell.eType.Empty)
+                            if (menu.isle.TestLineOfSight(transform.position, tgtCell) != IslandGenerator.eLOS.Clear)
                                 magnet = false;
                             annwnFPC.SetMagnetTarget(squareHighlight.transform.position, clampVec, magnet);
                             showRipple = true;

@@ -1,5 +1,9 @@
 using UnityEngine;
 
+public enum eRelRole
+{
+}
+
 /// <summary>
 /// Every field here is private and has no accessors.
 /// </summary>

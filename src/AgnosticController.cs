@@ -1,0 +1,6 @@
+/// <summary>
+/// Declared for MenuManager.agController, which nothing reads.
+/// </summary>
+public class AgnosticController
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Declared for MenuManager.balance, which nothing reads.
+/// </summary>
+public class Balance
+{
+}
