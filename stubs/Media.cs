@@ -25,12 +25,12 @@ namespace UnityEngine
         public float volume = 1f;
         public float pitch = 1f;
         bool playing;
-        float started;
+        float startTime;
 
         public void Play()
         {
             playing = clip != null;
-            started = Time.unscaledTime;
+            startTime = Time.unscaledTime;
         }
 
         public void Stop() { playing = false; }
@@ -38,7 +38,7 @@ namespace UnityEngine
         // Sound runs in real time; a clip that does not loop ends after its length.
         public bool isPlaying
         {
-            get { return playing && (loop || Time.unscaledTime - started < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch))); }
+            get { return playing && (loop || Time.unscaledTime - startTime < clip.length / Mathf.Max(0.01f, Mathf.Abs(pitch))); }
         }
     }
 
