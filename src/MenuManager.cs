@@ -1717,6 +1717,8 @@ public class MenuManager : MonoBehaviour
 			SaveLoad.Log("NEW_GAME");
 		}
 		
+		if(GUIMenuEntry(StringTable.Get("MENU_TIMETRIALTITLE"), ref y)) {
+			QueueState(eState.TimeTrialMain); }
 		if(GUIMenuEntry(StringTable.Get("MENU_OPTIONS"), ref y)) {
 			QueueState(eState.Options); }
 		if(GUIMenuEntry(StringTable.Get("OPTIONS_LANGUAGE"), ref y)) {
