@@ -664,7 +664,11 @@ public class MenuManager : MonoBehaviour
 			if(!currentSave.IsActive())
 			{
 				tutorialTimer = 0;
+				// A -1 save stays inactive, so every trial comes back here. Init clears the best
+				// times, so they are carried over it.
+				List<TimeEntry> bestTimes = currentSave.bestTimes;
 				currentSave.Init(-1);
+				currentSave.bestTimes = bestTimes;
 				playerPicker.Init();
 			}
 			break;
