@@ -919,6 +919,7 @@ public class MenuManager : MonoBehaviour
 			timeScale = 1.0f;
 
 		timeInState += Time.deltaTime;
+		inactivityTime += delta;
 		// The tutorial clock only runs once the screen has fully faded in.
 		if(fade <= 0.0f)
 			tutorialTimer += Time.deltaTime;
@@ -1169,6 +1170,8 @@ public class MenuManager : MonoBehaviour
 		case eState.Title:
 			if(cheats_enabled && Input.GetKeyDown(KeyCode.W))
 				QueueState(eState.DemoSplash);
+			if(inactivityTime > DEMOTIMEOUT)
+				QueueState(eState.Attract);
 			break;
 		case eState.ZoomIntoLevel: 
 		{
