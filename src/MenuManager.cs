@@ -1109,8 +1109,9 @@ public class MenuManager : MonoBehaviour
 	
 			// With no recorded killer, the level's watchman is used so the camera always has a
 			// target.
-			if(killedBy == null)
-				killedBy = isle.watchman.transform;
+			for(int i = 0; killedBy == null && i < isle.cells.Length; ++i)
+				if(isle.cells[i].type == Cell.eType.Watchman)
+					killedBy = isle.cells[i].occupier.transform;
 
 			GameObject watchmanObj = killedBy.gameObject;
 			Watchman watchman = watchmanObj != null ? watchmanObj.GetComponent<Watchman>() : null;
