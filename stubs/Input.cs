@@ -17,10 +17,10 @@ namespace UnityEngine
 
     public static class Input
     {
-        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), pulsed = new HashSet<KeyCode>();
-        static readonly HashSet<KeyCode> heldBefore = new HashSet<KeyCode>();
+        // Presses are queued by the host and become the Downs of the next frame.
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), pressed = new HashSet<KeyCode>();
         internal static readonly Dictionary<string, bool> actions = new Dictionary<string, bool>();
-        internal static readonly HashSet<string> actionsBefore = new HashSet<string>(), actionsDown = new HashSet<string>();
+        internal static readonly HashSet<string> actionsPressed = new HashSet<string>(), actionsDown = new HashSet<string>();
         internal static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
         internal static Vector2 guiMouse;
         internal static bool mouseHeld, mouseDown, clickQueued;
@@ -28,8 +28,8 @@ namespace UnityEngine
 
         internal static void Reset()
         {
-            held.Clear(); down.Clear(); pulsed.Clear(); heldBefore.Clear();
-            actions.Clear(); actionsBefore.Clear(); actionsDown.Clear(); axes.Clear();
+            held.Clear(); down.Clear(); pressed.Clear();
+            actions.Clear(); actionsPressed.Clear(); actionsDown.Clear(); axes.Clear();
             guiMouse = Vector2.zero;
             mouseHeld = mouseDown = clickQueued = false;
             lastController = null;
@@ -39,13 +39,11 @@ namespace UnityEngine
         internal static void BeginFrame()
         {
             down.Clear();
-            foreach (KeyCode k in held)
-                if (!heldBefore.Contains(k))
-                    down.Add(k);
+            down.UnionWith(pressed);
+            pressed.Clear();
             actionsDown.Clear();
-            foreach (var a in actions)
-                if (a.Value && !actionsBefore.Contains(a.Key))
-                    actionsDown.Add(a.Key);
+            actionsDown.UnionWith(actionsPressed);
+            actionsPressed.Clear();
             mouseHeld = mouseDown = clickQueued;
             GUI.clickPending = clickQueued;
             clickQueued = false;
@@ -53,14 +51,7 @@ namespace UnityEngine
 
         internal static void EndFrame()
         {
-            heldBefore.Clear();
-            heldBefore.UnionWith(held);
-            held.ExceptWith(pulsed);
-            pulsed.Clear();
-            actionsBefore.Clear();
-            foreach (var a in actions)
-                if (a.Value)
-                    actionsBefore.Add(a.Key);
+            held.ExceptWith(down);
             mouseHeld = mouseDown = false;
             GUI.clickPending = false;
         }
@@ -76,13 +67,13 @@ namespace UnityEngine
 
     public static partial class Engine
     {
-        /// <summary>Presses keys together for the next frame.</summary>
+        /// <summary>Presses keys together for the next frame; they are released after it.</summary>
         public static void PressKeys(params KeyCode[] keys)
         {
             foreach (KeyCode k in keys)
             {
                 Input.held.Add(k);
-                Input.pulsed.Add(k);
+                Input.pressed.Add(k);
             }
             Input.lastController = Rewired.ControllerType.Keyboard;
         }
@@ -90,6 +81,8 @@ namespace UnityEngine
         /// <summary>Holds or releases a Rewired action, as its bound key would.</summary>
         public static void SetAction(string action, bool held)
         {
+            if (held && !Input.actions.GetValueOrDefault(action))
+                Input.actionsPressed.Add(action);
             Input.actions[action] = held;
             Input.lastController = Rewired.ControllerType.Keyboard;
         }
