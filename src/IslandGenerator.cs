@@ -1310,7 +1310,7 @@ public class IslandGenerator : MonoBehaviour
             for(int x = (int)target.x - (metus); x < (int)target.x + (metus); x ++)
             {
                 if (x < 0 || x >= size)
-                    break;
+                    continue;
 
                 var hdx = x - (int)target.x;
                 if(hdx < 0)
@@ -1319,7 +1319,7 @@ public class IslandGenerator : MonoBehaviour
                 for(int y = (int)target.z - (metus); y < (int)target.z + (metus); y ++)
                 {
                     if (y < 0 || y >= size)
-                        break;
+                        continue;
 
                     var hdy = y - (int)target.z;
 
