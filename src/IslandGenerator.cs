@@ -1307,19 +1307,19 @@ public class IslandGenerator : MonoBehaviour
         // up to 39. Inner cells were covered by earlier passes.
         for(int metus = 2; metus < 40; metus ++)
         {
-            for(int x = (int)target.x - (metus); x < (int)target.x + (metus); x ++)
+            for(int x = (int)target.x - (metus); x <= (int)target.x + (metus); x ++)
             {
                 if (x < 0 || x >= size)
-                    break;
+                    continue;
 
                 var hdx = x - (int)target.x;
                 if(hdx < 0)
                     hdx *= -1;
 
-                for(int y = (int)target.z - (metus); y < (int)target.z + (metus); y ++)
+                for(int y = (int)target.z - (metus); y <= (int)target.z + (metus); y ++)
                 {
                     if (y < 0 || y >= size)
-                        break;
+                        continue;
 
                     var hdy = y - (int)target.z;
 
