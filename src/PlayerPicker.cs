@@ -142,10 +142,12 @@ public class PlayerPicker : MonoBehaviour
     }
 
     /// <summary>
-    /// Same as DrainEnergy but without setting underAttack.
+    /// Same as DrainEnergy, but it holds the rounding of energy in Update for this frame only, so
+    /// the energy bar does not glow red.
     /// </summary>
     public float GentlyDrainEnergy(float e)
     {
+        underAttack = Mathf.Max(underAttack, 1);
         if (energyCurrent > e)
         {
             energyCurrent -= e;
