@@ -424,9 +424,9 @@ public class PlayerPicker : MonoBehaviour
                             if (input_feeding)
                             {
                                 feeding = 2;
-                                // FeedEnergy returns 0; the 0.55 floor keeps feeding a totem from
-                                // ending the game at low energy.
-                                energyCurrent += po.FeedEnergy(tgtCell);
+                                // FeedEnergy returns 0 but a teleport tops energy up, so it runs
+                                // before energy is read; the 0.55 floor keeps the game from ending.
+                                energyCurrent = po.FeedEnergy(tgtCell) + energyCurrent;
                                 if (energyCurrent < 0.5f)
                                     energyCurrent = 0.55f;
                             }
