@@ -64,9 +64,8 @@ public class PlayTests
         Assert.Equal(30, world.Split('\n').Count(l => l.StartsWith("  Plant(Clone)")));
         Assert.Contains("Environment Daytime", world);
         var tex = (Texture2D)isle.GetComponent<MeshRenderer>().material.mainTexture;
-        Cell rock = isle.cells.First(c => !c.flat);
-        int rx = isle.cells.ToList().IndexOf(rock) % isle.size, rz = isle.cells.ToList().IndexOf(rock) / isle.size;
-        Assert.NotEqual(tex.GetPixel((int)spawn.x, (int)spawn.z), tex.GetPixel(rx, rz));
+        int rock = System.Array.FindIndex(isle.cells, c => !c.flat);
+        Assert.NotEqual(tex.GetPixel((int)spawn.x, (int)spawn.z), tex.GetPixel(rock % isle.size, rock / isle.size));
         Assert.NotEqual(tex.GetPixel((int)spawn.x, (int)spawn.z), tex.GetPixel((int)spawn.x + 1, (int)spawn.z));
         play.NoErrors();
     }
@@ -160,9 +159,11 @@ public class PlayTests
         PlayerPicker picker = play.scene.picker;
         play.scene.isle.SetCell(At(play, x, z), Cell.eType.Hound, true);
         play.scene.isle.SetCell(At(play, x, z + 1), Cell.eType.Watchman, true);
-        foreach (Cell c in new[] { At(play, x, z), At(play, x, z + 1) })
+        for (int dz = 0; dz < 2; dz++)
         {
-            play.Run("aim " + x + " " + (c == At(play, x, z) ? z : z + 1), "wait 1");
+            // The wait lets an earlier flash fade.
+            play.Run("aim " + x + " " + (z + dz), "wait 1");
+            Cell c = At(play, x, z + dz);
             float energy = c.energy;
             play.Run("hold Feed Energy 0.5");
             Assert.Equal(5f, picker.GetEnergy());
