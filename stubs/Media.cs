@@ -60,14 +60,13 @@ namespace UnityEngine
             public int maxParticles { get { return ps.maxParticles; } set { ps.maxParticles = value; } }
             public float duration { get { return ps.duration; } set { ps.duration = value; } }
             public bool loop { get { return ps.loop; } set { ps.loop = value; } }
-            public bool playOnAwake { get { return ps.playOnAwake; } set { ps.playOnAwake = value; } }
-            public float startLifetime { get { return ps.lifetime; } set { ps.lifetime = value; } }
         }
 
-        const float Rate = 20f;
+        // Every system plays when its object is enabled and emits 20 particles a second that live 1 s.
+        const float Rate = 20f, Lifetime = 1f;
         int maxParticles = 100;
-        float duration = 1f, lifetime = 1f;
-        bool loop = true, playOnAwake = true;
+        float duration = 1f;
+        bool loop = true;
         List<Particle> particles = new List<Particle>();
         bool emitting;
         float playTime, toEmit;
@@ -108,7 +107,7 @@ namespace UnityEngine
 
         internal override void Send(string message)
         {
-            if (message == "OnEnable" && playOnAwake)
+            if (message == "OnEnable")
                 Play();
             else if (message == "OnDisable")
                 Stop(true, ParticleSystemStopBehavior.StopEmittingAndClear);
@@ -130,7 +129,7 @@ namespace UnityEngine
                     if (particles.Count >= maxParticles)
                         continue;
                     var dir = new Vector3((float)spread.NextDouble() - 0.5f, (float)spread.NextDouble() - 0.5f, (float)spread.NextDouble() - 0.5f);
-                    particles.Add(new Particle { velocity = dir, remainingLifetime = lifetime });
+                    particles.Add(new Particle { velocity = dir, remainingLifetime = Lifetime });
                 }
             }
             for (int i = particles.Count - 1; i >= 0; i--)
