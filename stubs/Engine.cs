@@ -353,7 +353,7 @@ namespace UnityEngine
         public static float fogDensity;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorLockMode { None, Locked }
 
     public static class Cursor
     {

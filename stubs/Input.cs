@@ -107,7 +107,7 @@ namespace UnityEngine
 
 namespace Rewired
 {
-    public enum ControllerType { Keyboard, Mouse, Joystick, Custom }
+    public enum ControllerType { Keyboard, Mouse, Joystick }
 
     public class Controller
     {
