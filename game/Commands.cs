@@ -63,10 +63,11 @@ public class Commands
                 Wait(Engine.FrameStep);
                 return "";
             case "key" when words.Length == 2:
-                KeyCode[] keys = new KeyCode[words[1].Split('+').Length];
+                string[] names = words[1].Split('+');
+                KeyCode[] keys = new KeyCode[names.Length];
                 for (int i = 0; i < keys.Length; i++)
-                    if (!Enum.TryParse(words[1].Split('+')[i], true, out keys[i]))
-                        return "no key " + words[1].Split('+')[i] + "\n";
+                    if (!Enum.TryParse(names[i], true, out keys[i]))
+                        return "no key " + names[i] + "\n";
                 Engine.PressKeys(keys);
                 Wait(Engine.FrameStep);
                 return "";
