@@ -1897,10 +1897,10 @@ public class MenuManager : MonoBehaviour
 					int seed = GetWeeklySeed(newDate);
 					validSeed = SaveLoad.savedGames[0].GetCompletionStatus(weeklyDifficulty, seed);
 
-					// Adding 52 times the year gives week numbers that grow across years, so weeks
-					// can be compared with simple greater and less than.
-					int weekOfSeed = c.GetWeekOfYear(newDate, CalendarWeekRule.FirstFullWeek, DayOfWeek.Sunday) + 52 * newDate.Year;
-					int weekOfToday = c.GetWeekOfYear(todayDate, CalendarWeekRule.FirstFullWeek, DayOfWeek.Sunday) + 52 * todayDate.Year;
+					// Each week is numbered by the day of its Sunday, so weeks that cross a new year
+					// compare with simple greater and less than.
+					int weekOfSeed = newDate.AddDays(-(int)newDate.DayOfWeek).Subtract(DateTime.MinValue).Days;
+					int weekOfToday = todayDate.AddDays(-(int)todayDate.DayOfWeek).Subtract(DateTime.MinValue).Days;
 					weekIsInFuture = weekOfSeed == weekOfToday;
 
 					futureDate = weekOfSeed > weekOfToday;
@@ -2203,7 +2203,7 @@ public class MenuManager : MonoBehaviour
 		GUI.color = Color.white;
 
 		float paddingM = campaignTabTransition.Evaluate(expandWeightTTMonthly) * padding;
-		int daysRemainingForMonth = cal.GetDaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month) - cal.GetDayOfMonth(System.DateTime.Now);
+		int daysRemainingForMonth = cal.GetDaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month) - cal.GetDayOfMonth(System.DateTime.Now) + 1;
 		TimeSpan endOfTime = new TimeSpan(startOfDay.Days + daysRemainingForMonth,0,0,0);
 		if(GUIMenuEntry(StringTable.Get("MENU_TIMETRIALMONTHLY"), ref y, h, paddingM) && !inAnim) 
 		{

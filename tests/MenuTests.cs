@@ -109,6 +109,10 @@ public class MenuTests
         Assert.Equal(MenuManager.eState.TimeTrialMain, play.State);
         play.Run("key RightControl+A+W+N");
         DateTime now = DateTime.Now;
+        // The monthly trial runs to the end of the month's last day.
+        string[] lines = play.Screen().Split('\n');
+        TimeSpan left = new DateTime(now.Year, now.Month, 1).AddMonths(1) - DateTime.Now;
+        Assert.StartsWith("label \"Expires in: " + (left.Days > 0 ? left.Days + " days" : left.ToString(@"hh\:mm")), lines[Array.FindIndex(lines, l => l.StartsWith("button \"Monthly\"")) + 1]);
 
         float best = 0f;
         foreach (float wait in new[] { 4f, 6f })
