@@ -89,14 +89,15 @@ public class MusicManager : MonoBehaviour
             src1.volume = Mathf.MoveTowards(src1.volume, 0, Time.deltaTime * 2);
         }
 
-        // A source is stopped once faded to zero and restarted when its volume rises again.
+        // A source is stopped once faded to zero and restarted when its volume rises again; a
+        // track that does not loop is left to end.
         if (src0.volume == 0)
             src0.Stop();
-        else if(!src0.isPlaying)
+        else if(!src0.isPlaying && src0.loop)
             src0.Play();
         if (src1.volume == 0)
             src1.Stop();
-        else if (!src1.isPlaying)
+        else if (!src1.isPlaying && src1.loop)
             src1.Play();
 
         if (menu.GetCurrentSave() != null)

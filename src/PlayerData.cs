@@ -308,9 +308,9 @@ public class SaveGame
         if (option == -1)
             return str;
         else if (option == 0)
-            return str + "_NN"; //Punish lore addition
-        else
             return str + "_PP"; //Reward lore addition
+        else
+            return str + "_NN"; //Punish lore addition
     }
 
     public string AddLore(int island_id, int option = -1)

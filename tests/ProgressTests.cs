@@ -205,6 +205,9 @@ public class ProgressTests
         music.PlayMusic(MusicManager.eTrack.Failure, false);
         play.Run("wait 1");
         Assert.Equal(new[] { "-", "failure 1" }, new[] { Track(music.src0), Track(music.src1) });
+        // The failure track does not loop: it plays its 12 s once.
+        play.Run("wait 12");
+        Assert.Equal(new[] { "-", "-" }, new[] { Track(music.src0), Track(music.src1) });
     }
 
     [Fact]
@@ -224,7 +227,8 @@ public class ProgressTests
                 Assert.True(StringTable.Exists(got));
                 Assert.Equal((11 + i) * (choices[i] == 0 ? 1 : -1), save.storyfragments[1, i]);
             }
-            save.FindLore(10, 1);
+            // Found again, a choice names the same text that recording it gave.
+            Assert.Equal(SaveGame.GetLoreId(1, 0) + "_NN", save.FindLore(10, 1));
             Assert.Equal(4, save.loreCount);
             Assert.Equal(choices[0] == 0 ? 11 : -11, save.storyfragments[1, 0]);
             Assert.Null(save.FindLore(20, 0));
