@@ -76,12 +76,11 @@ public class ParticleAttractor : MonoBehaviour
             Vector3 always = (offset - m_Particles[i].position);
             float dist = always.magnitude;
             always = always.normalized * 10;
-            // Reassigned inside the loop, so the blend factor compounds per particle: 0.02*5=0.1,
-            // times 90 clamps to 1, and it stays 1.
-            frameSpeed = Mathf.Clamp(frameSpeed * 90, 0, 1);
+            // The blend factor is the frame's speed times 90: 0.02*5=0.1, times 90 clamps to 1.
+            float blend = Mathf.Clamp(frameSpeed * 90, 0, 1);
             // With a factor of 1 the old velocity is dropped and each particle moves at 10 units/s
             // towards the target.
-            m_Particles[i].velocity = always * frameSpeed + m_Particles[i].velocity * (1 - frameSpeed);
+            m_Particles[i].velocity = always * blend + m_Particles[i].velocity * (1 - blend);
             if (dist < 0.3f)
             {
                 // Near particles are left a tiny lifetime so the system removes them on its own.

@@ -51,9 +51,8 @@ public class PickableObject : MonoBehaviour
                 menu = tmp.GetComponent<MenuManager>();
         }
 
-        if (picker == null)
+        if (picker == null && menu != null)
         {
-            // Throws if no "Menu" object was found, since menu stays null.
             picker = menu.playerPicker;
         }
     }

@@ -55,7 +55,7 @@ public class SaveLoad : MonoBehaviour
         if (File.Exists(Application.persistentDataPath + "/" + savedGamesPath))
         {
             BinaryFormatter bf = new BinaryFormatter();
-            FileStream file = File.Open(Path.Combine(Application.persistentDataPath, savedGamesPath), FileMode.Open);
+            using FileStream file = File.Open(Path.Combine(Application.persistentDataPath, savedGamesPath), FileMode.Open);
 
             //Read data
             savedGames = (List<SaveGame>)bf.Deserialize(file);
