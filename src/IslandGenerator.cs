@@ -226,6 +226,7 @@ public class IslandGenerator : MonoBehaviour
 
         lastDifficulty = difficulty;
 
+        Destroy(mesh);
         mesh = new Mesh();
         mesh.name = "Island_" + seed;
         mf.mesh = mesh;
@@ -482,6 +483,7 @@ public class IslandGenerator : MonoBehaviour
         mc.sharedMesh = null;
         mc.sharedMesh = mesh;
 
+        Destroy(tex);
         tex = new Texture2D(size, size, TextureFormat.ARGB32, false);
         tex.wrapMode = TextureWrapMode.Clamp;
 

@@ -19,4 +19,9 @@ public class VideoSurface : MonoBehaviour {
         var tmp = image.transform.localScale;
         image.transform.localScale = tmp;
 	}
+
+    void OnDestroy()
+    {
+        Destroy(text);
+    }
 }

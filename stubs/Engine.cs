@@ -128,7 +128,12 @@ namespace UnityEngine
                 GameObject go = o as GameObject;
                 if (go == null)
                 {
-                    var c = (Component)o;
+                    // A mesh or texture is only marked, since nothing here holds its memory.
+                    if (!(o is Component c))
+                    {
+                        o.destroyed = true;
+                        continue;
+                    }
                     if (c is Behaviour b && b.awoken && b.isActiveAndEnabled)
                         b.Send("OnDisable");
                     c.destroyed = true;
