@@ -1897,10 +1897,10 @@ public class MenuManager : MonoBehaviour
 					int seed = GetWeeklySeed(newDate);
 					validSeed = SaveLoad.savedGames[0].GetCompletionStatus(weeklyDifficulty, seed);
 
-					// Each week is numbered by the day of its Sunday, so weeks that cross a new year
-					// compare with simple greater and less than.
-					int weekOfSeed = newDate.AddDays(-(int)newDate.DayOfWeek).Subtract(DateTime.MinValue).Days;
-					int weekOfToday = todayDate.AddDays(-(int)todayDate.DayOfWeek).Subtract(DateTime.MinValue).Days;
+					// Each week is taken as its Sunday, so weeks that cross a new year compare with
+					// simple greater and less than.
+					DateTime weekOfSeed = newDate.AddDays(-(int)newDate.DayOfWeek);
+					DateTime weekOfToday = todayDate.AddDays(-(int)todayDate.DayOfWeek);
 					weekIsInFuture = weekOfSeed == weekOfToday;
 
 					futureDate = weekOfSeed > weekOfToday;
