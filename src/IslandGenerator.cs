@@ -646,14 +646,14 @@ public class IslandGenerator : MonoBehaviour
             //semi-random but favoring faraway points
             var center = new Vector3(size * 0.5f, 0, size * 0.5f);
             
-            var tmp = new Vector3(landCells[c_idx].GetGroundPos().x, 0, landCells[c_idx].GetGroundPos().z);
+            var mirrored = new Vector3(landCells[c_idx].GetGroundPos().x, 0, landCells[c_idx].GetGroundPos().z);
 
             //mirror up the island
-            tmp -= center;
-            tmp *= -1f;
-            tmp += center;
+            mirrored -= center;
+            mirrored *= -1f;
+            mirrored += center;
 
-            Cell t = ScanForEmptyCellNearby(0f, 9999f, tmp, 256f, false);
+            Cell t = ScanForEmptyCellNearby(0f, 9999f, mirrored, 256f, false);
 
             if (t != null)
             {
@@ -857,11 +857,11 @@ public class IslandGenerator : MonoBehaviour
                                 plr.gameObject.BroadcastMessage("OnTeleport");
                             }
 
-                            var len = menu.playerPicker.GetEnergy();
+                            var playerEnergy = menu.playerPicker.GetEnergy();
 
                             // Tops energy up to exactly 1: at 0.3 the player gets 0.7.
-                            if (len < 1f) //positive control pulse: if they're very low energy, give them a boost on teleport
-                                menu.playerPicker.AdjustEnergy(1f - len);
+                            if (playerEnergy < 1f) //positive control pulse: if they're very low energy, give them a boost on teleport
+                                menu.playerPicker.AdjustEnergy(1f - playerEnergy);
                         }
                     }
 
@@ -1000,7 +1000,7 @@ public class IslandGenerator : MonoBehaviour
 
             case Cell.eType.Obelisk:
             case Cell.eType.Cairn:
-                float befreo = c.energy;
+                float energyBefore = c.energy;
 
                 c.energy += feedAmount;
 
@@ -1014,7 +1014,7 @@ public class IslandGenerator : MonoBehaviour
                     menu.playerPicker.LockInputFeeding(); //release lock when we let go of the button
                 }
 
-                return befreo - c.energy;
+                return energyBefore - c.energy;
 
             default:
                 return 0f; //empty, strong for example
@@ -1208,8 +1208,8 @@ public class IslandGenerator : MonoBehaviour
     {
 
         //test bottom half
-        Vector3 thot = GetGroundPosPure(c);
-        Vector3 dir = thot - lookPos;
+        Vector3 aimPoint = GetGroundPosPure(c);
+        Vector3 dir = aimPoint - lookPos;
         if (Physics.Raycast(lookPos, dir, out RaycastHit hit, dir.magnitude))
         {
             if (c.occupier != null && hit.transform == c.occupier.transform)
@@ -1227,8 +1227,8 @@ public class IslandGenerator : MonoBehaviour
             return eLOS.Clear;
         
         //test top half
-        thot += Vector3.up * (1.8f + (c.energy - 3) * rockStepHeight); //add height to check for these updated cells, but don't do so int he other check
-        dir = thot - lookPos;
+        aimPoint += Vector3.up * (1.8f + (c.energy - 3) * rockStepHeight); //add height to check for these updated cells, but don't do so int he other check
+        dir = aimPoint - lookPos;
 
         if (Physics.Raycast(lookPos, dir, out hit, dir.magnitude))
         {
@@ -1297,19 +1297,17 @@ public class IslandGenerator : MonoBehaviour
         return null;
     }
 
-    //search in a metus-style 1-length manhattan ring, and check for cell that is within both height limits, flat, energy == 0 - else increment for a larger metus and wait?
+    //search square rings around the target for a cell that is within both height limits, flat, energy == 0
     public Cell ScanForEmptyCellNearby(float minHeight, float maxHeight, Vector3 target, float range, bool testLOS)
     {
         Cell c = null;
 
-        var cc = GetCellAtPosition(target);
-        var ccc = 0;
-        var ccs = 0;
+        var targetCell = GetCellAtPosition(target);
         // Each pass looks only at the outer ring of a square around the target, from half-width 2
         // up to 39. Inner cells were covered by earlier passes.
-        for(int metus = 2; metus < 40; metus ++)
+        for(int ring = 2; ring < 40; ring ++)
         {
-            for(int x = (int)target.x - (metus); x <= (int)target.x + (metus); x ++)
+            for(int x = (int)target.x - (ring); x <= (int)target.x + (ring); x ++)
             {
                 if (x < 0 || x >= size)
                     continue;
@@ -1318,7 +1316,7 @@ public class IslandGenerator : MonoBehaviour
                 if(hdx < 0)
                     hdx *= -1;
 
-                for(int y = (int)target.z - (metus); y <= (int)target.z + (metus); y ++)
+                for(int y = (int)target.z - (ring); y <= (int)target.z + (ring); y ++)
                 {
                     if (y < 0 || y >= size)
                         continue;
@@ -1328,12 +1326,10 @@ public class IslandGenerator : MonoBehaviour
                     if (hdy < 0)
                         hdy *= -1;
 
-                    if (hdx < metus && hdy < metus)
+                    if (hdx < ring && hdy < ring)
                         continue;
 
                     c = GetCellAtPosition(x, y);
-
-                    ccc ++;
 
                     if (c != null)
                     {
@@ -1341,14 +1337,12 @@ public class IslandGenerator : MonoBehaviour
 
                         if (c.flat && c.energy == 0f && v.y > minHeight && v.y < maxHeight)
                         {
-                            ccs ++;
-
                             if (testLOS)
                             {
                                 // With testLOS, a candidate counts only if an eye 1.8 above it can
                                 // see the target cell in full.
                                 Vector3 pos = v + Vector3.up * 1.8f;
-                                if (TestLineOfSight(pos, cc) == eLOS.Clear)
+                                if (TestLineOfSight(pos, targetCell) == eLOS.Clear)
                                     return c;
                             }
                             else
@@ -1357,9 +1351,6 @@ public class IslandGenerator : MonoBehaviour
                     }
                 }
             }
-
-            ccs = 0;
-            ccc = 0;
         }
 
         return null;
@@ -1439,9 +1430,9 @@ public class IslandGenerator : MonoBehaviour
         if (fp)
             fp.delta = delta;
 
-        var sr = c.occupier.GetComponent<AnimatorAccessor>();
-        if (sr)
-            sr.SetProgress(time);
+        var accessor = c.occupier.GetComponent<AnimatorAccessor>();
+        if (accessor)
+            accessor.SetProgress(time);
     }
 
     public Cell GetCellAtPosition(Vector3 p)
