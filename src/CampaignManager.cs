@@ -223,9 +223,8 @@ public class CampaignManager : MonoBehaviour
                 float angle    = (division * i) +  Random.Range(0.0f, division * 0.7f);
                 float distance =  0.2f + (spacing  *   j) + Random.Range(0.0f, spacing - 0.05f);
 
-                // The constant converts degrees to radians.
-                float sin = Mathf.Sin(0.0174532923847f * angle);
-                float cos = Mathf.Cos(0.0174532923847f * angle);
+                float sin = Mathf.Sin(Mathf.Deg2Rad * angle);
+                float cos = Mathf.Cos(Mathf.Deg2Rad * angle);
 
                 Island island = new Island(); island.Init();
 

@@ -2531,9 +2531,9 @@ public class MenuManager : MonoBehaviour
 				Vector2 dl = edgePos - localCoord;
 				Vector2 plotPos = gapPos;
 				float 	scaleX = dl.magnitude*0.8f;
-				// 57.29578 is degrees per radian. The link texture is turned to point at the
-				// neighbour and reaches 80 % of the distance.
-				float 	angle = 57.29578f * Mathf.Atan2(dl.y, dl.x);
+				// The link texture is turned to point at the neighbour and reaches 80 % of the
+				// distance.
+				float 	angle = Mathf.Rad2Deg * Mathf.Atan2(dl.y, dl.x);
 				if(info.completed)
 				{
 					col.a = 1.0f;
