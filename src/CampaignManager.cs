@@ -316,17 +316,17 @@ public class CampaignManager : MonoBehaviour
             // island is always excluded.
             if (i != startIsland)
             {
-                int connctns = 0;
+                int connectionCount = 0;
 
                 for (int j = 0; j < islandList[i].connections.Length; j++)
                 {
                     if (islandList[i].connections[j] >= 0)
                     {
-                        connctns++;
+                        connectionCount++;
                     }
                 }
 
-                if (connctns == 1 && loreCount < save.totalLoreCount)
+                if (connectionCount == 1 && loreCount < save.totalLoreCount)
                 {
                     islandList[i].obelisk = loreCount++;
                 }
@@ -342,7 +342,7 @@ public class CampaignManager : MonoBehaviour
                 // holding an obelisk. An obelisk value below 0 means none.
                 if (i != startIsland && islandList[i].obelisk < 0)
                 {
-                    bool possible = false;
+                    bool nextToObelisk = false;
 
                     for (int j = 0; j < islandList[i].connections.Length; j++)
                     {
@@ -352,12 +352,12 @@ public class CampaignManager : MonoBehaviour
                         {
                             if (islandList[conn].obelisk >= 0)
                             {
-                                possible = true;
+                                nextToObelisk = true;
                             }
                         }
                     }
 
-                    if (!possible)
+                    if (!nextToObelisk)
                     {
                         islandList[i].obelisk = loreCount++;
 
