@@ -1840,9 +1840,9 @@ public class MenuManager : MonoBehaviour
 							iconWidth), monthName, tutorialStyle);		
 		GUIUtility.RotateAroundPivot(90, matrixOffset);
 
-		bool validSeed = false;
+		bool completed = false;
 		bool unobtainable = false;
-		bool weekIsInFuture = true;
+		bool isCurrent = true;
 		Calendar c = System.Globalization.CultureInfo.CurrentCulture.Calendar;
 
 		for(int day_column = 0; day_column < 8; ++day_column)
@@ -1864,8 +1864,8 @@ public class MenuManager : MonoBehaviour
 				sizeProp = energyPipTransition.Evaluate(sizeProp);
 
 				bool futureDate = false;
-				weekIsInFuture = false;
-				validSeed = false;
+				isCurrent = false;
+				completed = false;
 				newDate = new DateTime(year, month, 1);
 
 				if(day_column < 7)
@@ -1877,13 +1877,12 @@ public class MenuManager : MonoBehaviour
 					{
 						newDate = new DateTime(year, month, iterDayOfMonth);
 						int seed = GetDailySeed(newDate);
-						validSeed = SaveLoad.savedGames[0].GetCompletionStatus(dailyDifficulty, seed);
+						completed = SaveLoad.savedGames[0].GetCompletionStatus(dailyDifficulty, seed);
 						
 						futureDate = (newDate > todayDate);
 						unobtainable = (newDate < todayDate);
 						
-						// In a day cell this flag marks today, which gets the halo.
-						weekIsInFuture = (newDate == todayDate);
+						isCurrent = (newDate == todayDate);
 					}
 				}
 				else
@@ -1895,13 +1894,13 @@ public class MenuManager : MonoBehaviour
 						iterDayOfMonth = 1;
 					newDate = new DateTime(year, month, iterDayOfMonth);
 					int seed = GetWeeklySeed(newDate);
-					validSeed = SaveLoad.savedGames[0].GetCompletionStatus(weeklyDifficulty, seed);
+					completed = SaveLoad.savedGames[0].GetCompletionStatus(weeklyDifficulty, seed);
 
 					// Each week is taken as its Sunday, so weeks that cross a new year compare with
 					// simple greater and less than.
 					DateTime weekOfSeed = newDate.AddDays(-(int)newDate.DayOfWeek);
 					DateTime weekOfToday = todayDate.AddDays(-(int)todayDate.DayOfWeek);
-					weekIsInFuture = weekOfSeed == weekOfToday;
+					isCurrent = weekOfSeed == weekOfToday;
 
 					futureDate = weekOfSeed > weekOfToday;
 					unobtainable = weekOfSeed < weekOfToday;
@@ -1919,37 +1918,37 @@ public class MenuManager : MonoBehaviour
 					float ix = iconWidth*monthArrowScale*0.5f*(1 - sizeProp);
 					float iy = iconHeight*monthArrowScale*0.5f*(1 - sizeProp);
 
-					Texture weekIcon = validSeed ? energyTexture : (unobtainable ? energyFailTexture : energyEmptyTexture);
+					Texture weekIcon = completed ? energyTexture : (unobtainable ? energyFailTexture : energyEmptyTexture);
 					if(futureDate) GUI.color = colFaded;
 
 					GUI.DrawTexture(new Rect(x + ix, y + iy-iconHeight*0.5f*(monthArrowScale-1), 
 											width, height), weekIcon);
 					GUI.color = Color.white;
 
-					if(weekIsInFuture)
+					if(isCurrent)
 						DrawHalo(x + iconWidth*monthArrowScale*0.5f, y + iconHeight*0.5f, iconWidth*0.5f*monthArrowScale*sizeProp * 1.05f, col);
 
 					if(boPointerOver)
 					{
 						int weekOfYear = c.GetWeekOfYear(newDate, CalendarWeekRule.FirstFullWeek, DayOfWeek.Sunday);
-						hoverText = StringTable.Get("MENU_TIMETRIALWEEK") + weekOfYear + ": " + StringTable.Get(validSeed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
+						hoverText = StringTable.Get("MENU_TIMETRIALWEEK") + weekOfYear + ": " + StringTable.Get(completed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
 					}
 				}
 				else if(iterDayOfMonth > 0 && iterDayOfMonth <= theoreticalEndDay)
 				{
 					// Day
-					Texture seedIcon = validSeed ? energyTexture : (unobtainable ? energyFailTexture : energyEmptyTexture);
+					Texture seedIcon = completed ? energyTexture : (unobtainable ? energyFailTexture : energyEmptyTexture);
 					if(futureDate) GUI.color = colFaded;
 					GUI.DrawTexture(new Rect(x + iconWidth*(1-sizeProp)*0.5f, y + iconHeight*(1-sizeProp)*0.5f, iconWidth*sizeProp, 
 											iconHeight*sizeProp), seedIcon);
 					GUI.color = Color.white;
-					if(weekIsInFuture)
+					if(isCurrent)
 						DrawHalo(x + iconWidth*0.5f, y + iconHeight*0.5f, iconWidth*0.5f*sizeProp * 1.05f, col);
 
 					if(boPointerOver)
 					{
 						hoverText = iterDayOfMonth + " " + monthName + ": " +
-									StringTable.Get(validSeed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
+									StringTable.Get(completed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
 					}
 				}
 			}
@@ -1959,20 +1958,18 @@ public class MenuManager : MonoBehaviour
 		float monthY = screenHeightTop + (5 * iyWithPadding + iconHeight*monthScale*0.5f*(1-sizePropMonth));
 		Rect monthRect = new Rect(monthX, monthY, iconWidth*monthScale*sizePropMonth, iconHeight*monthScale*sizePropMonth);
 		bool monthHasPointerOver = monthRect.Contains(Event.current.mousePosition);
-		validSeed = SaveLoad.savedGames[0].GetCompletionStatus(monthlyDifficulty, GetMonthlySeed(endDate));
-		// For the monthly mark, the halo means the current month. The other flag marks months
-		// already past, which show the fail icon when not completed.
-		unobtainable = (endDate.Month == todayDate.Month) && (endDate.Year == todayDate.Year);
-		weekIsInFuture = (endDate.Month + endDate.Year * 12) < (todayDate.Month + todayDate.Year * 12);
-		Texture monthIcon = validSeed ? energyTexture : (weekIsInFuture ? energyFailTexture : energyEmptyTexture);
+		completed = SaveLoad.savedGames[0].GetCompletionStatus(monthlyDifficulty, GetMonthlySeed(endDate));
+		isCurrent = (endDate.Month == todayDate.Month) && (endDate.Year == todayDate.Year);
+		unobtainable = (endDate.Month + endDate.Year * 12) < (todayDate.Month + todayDate.Year * 12);
+		Texture monthIcon = completed ? energyTexture : (unobtainable ? energyFailTexture : energyEmptyTexture);
 
 		GUI.DrawTexture(monthRect, monthIcon);
-		if(unobtainable)
+		if(isCurrent)
 			DrawHalo(monthRect.x + monthRect.width*0.5f, monthRect.y + monthRect.height*0.5f, iconWidth*0.5f * monthScale* 1.05f * (sizePropMonth), col);
 		if(monthHasPointerOver)
 		{
 			hoverText = monthName + ": " +
-						StringTable.Get(validSeed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
+						StringTable.Get(completed ? "MENU_TIMETRIALCOMPLETE" : "MENU_TIMETRIALINCOMPLETE");
 		}
 
 		float prevMonthWidth = iconWidth*weight*buttonClickTransition.Evaluate(1-calendarPrevBounce);
@@ -2204,13 +2201,13 @@ public class MenuManager : MonoBehaviour
 
 		float paddingM = campaignTabTransition.Evaluate(expandWeightTTMonthly) * padding;
 		int daysRemainingForMonth = cal.GetDaysInMonth(System.DateTime.Now.Year, System.DateTime.Now.Month) - cal.GetDayOfMonth(System.DateTime.Now) + 1;
-		TimeSpan endOfTime = new TimeSpan(startOfDay.Days + daysRemainingForMonth,0,0,0);
+		TimeSpan endOfMonth = new TimeSpan(startOfDay.Days + daysRemainingForMonth,0,0,0);
 		if(GUIMenuEntry(StringTable.Get("MENU_TIMETRIALMONTHLY"), ref y, h, paddingM) && !inAnim) 
 		{
 			currentTabTT = eTimeTrialTab.Monthly;
 			isle.Generate(-1, monthSeed, monthlyDifficulty);
 		}
-		timeRemaining = (endOfTime - startOfDay);
+		timeRemaining = (endOfMonth - startOfDay);
 		GUI.Label(new Rect(paddingM + paddingX + iconWidth, 
 						   y - buttonHeight, 
 						   Screen.width*0.3f, 
