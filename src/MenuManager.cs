@@ -821,7 +821,7 @@ public class MenuManager : MonoBehaviour
 		// This is a 200-frame ring buffer of raw deltas, drawn by GuiDebug when cheats are on.
 		debugTimeDeltas[debugTimeIndex] = Time.deltaTime;
 		++debugTimeIndex;
-		if(debugTimeIndex >= 200)
+		if(debugTimeIndex >= debugTimeDeltas.Length)
 			debugTimeIndex = 0;
 		
         Controller lastController = rewPlayer.controllers.GetLastActiveController();
@@ -932,8 +932,7 @@ public class MenuManager : MonoBehaviour
 			if(fade > 1.0f)
 			{
 				fade = 1.0f;
-				int step = menuStateQueuedStep;
-				SetState(menuStateQueued, step);
+				SetState(menuStateQueued, menuStateQueuedStep);
 			}
 		}
 		else if(fade > 0)
@@ -991,9 +990,9 @@ public class MenuManager : MonoBehaviour
 			menu.playerPicker.CameraShake(1.0f);
 		}
 
-        bool boShowMouse;
+        bool boHideMouse;
 		// The cursor is hidden and locked during play and in non-interactive screens. In menus it
-		// follows the input device. Despite the name, true means hide.
+		// follows the input device.
 		switch(menuState)
 		{
 		case eState.Attract:
@@ -1002,15 +1001,15 @@ public class MenuManager : MonoBehaviour
 		case eState.CampaignComplete:
 		case eState.GameOver:
 		case eState.Credits:
-			boShowMouse = true;
+			boHideMouse = true;
 			break;
 
         default:
-            boShowMouse = menuModePad;
+            boHideMouse = menuModePad;
             break;
 		}
 
-		if(boShowMouse)
+		if(boHideMouse)
 		{
 			Cursor.lockState = CursorLockMode.Locked;
 			Cursor.visible = false;
@@ -2335,7 +2334,7 @@ public class MenuManager : MonoBehaviour
 		// The tutorial stage number is cast straight to eTip, so the tutorials array order must
 		// match the enum values.
 		TutorialMessage.eTip currentTipClass = (TutorialMessage.eTip)GetCurrentSave().tutorialStage;
-		bool movingOrNotTutorial = (currentTipClass 
+		bool timedTip = (currentTipClass 
 			!= TutorialMessage.eTip.LMB)
 			&& (currentTipClass != TutorialMessage.eTip.RMB)
 			&& (currentTipClass != TutorialMessage.eTip.Upgrade123)
@@ -2343,7 +2342,7 @@ public class MenuManager : MonoBehaviour
 			&& (currentTipClass != TutorialMessage.eTip.AimAtSkull);
 		// These tips complete by themselves after 5 s on screen. The listed ones wait for the
 		// player's action.
-		if(movingOrNotTutorial)
+		if(timedTip)
 		{
 			if(tutorialTimer > 5.0f)
 			{
@@ -2771,16 +2770,15 @@ public class MenuManager : MonoBehaviour
 
 		for(int loreId = 0; loreId < currentSave.totalLoreCount; ++loreId)
 		{
-			int paragraphStyle = currentSave.storyfragments[currentSave.storyid,loreId];
+			int loreStatus = currentSave.storyfragments[currentSave.storyid,loreId];
 			// Fragment values 0 and 99 are skipped and never listed.
-			switch(paragraphStyle)
+			switch(loreStatus)
 			{
 			case 0: continue;
 			case 99: continue;
 			}
 
 			string parentId = SaveGame.GetLoreId(currentSave.storyid, loreId, -1);
-			int lore_status = currentSave.storyfragments[currentSave.storyid,loreId];
 			// Rows fade towards the panel edges with distance from its centre. loreFadeoff maps
 			// that distance to opacity.
 			float edgeFade = 1.0f - Mathf.Abs((ypos - pos.y)/screenHeight);
@@ -2799,7 +2797,7 @@ public class MenuManager : MonoBehaviour
 			ypos += iconHeight;
 
 			// A positive status selects the _PP child text, and anything else selects _NN.
-			string childId = parentId + ((lore_status > 0) ? "_PP" : "_NN");
+			string childId = parentId + ((loreStatus > 0) ? "_PP" : "_NN");
 
 			edgeFade = 1.0f - Mathf.Abs((ypos - pos.y)/screenHeight);
 			edgeFade = loreFadeoff.Evaluate(edgeFade);
@@ -3257,10 +3255,10 @@ public class MenuManager : MonoBehaviour
 		Vector2 spiral = Vector2.zero;
 		Skill hoverSkill = null;
 		
-		Vector2 deskIcon = centre; 
-		float radiusdesk = iconSpace;
-		ConvertPosToScreen_Skill(ref deskIcon, ref radiusdesk);
-		GUI.DrawTextureWithTexCoords(new Rect(deskIcon.x - radiusdesk, deskIcon.y - radiusdesk, radiusdesk*2, radiusdesk*2), islandTexture, wholeUV);
+		Vector2 centreIcon = centre; 
+		float centreRadius = iconSpace;
+		ConvertPosToScreen_Skill(ref centreIcon, ref centreRadius);
+		GUI.DrawTextureWithTexCoords(new Rect(centreIcon.x - centreRadius, centreIcon.y - centreRadius, centreRadius*2, centreRadius*2), islandTexture, wholeUV);
 		
 		if(cheats_enabled && Input.GetKeyDown(KeyCode.Space))
 		{
@@ -3445,7 +3443,7 @@ public class MenuManager : MonoBehaviour
 		if(cheats_enabled)
 		{
 			Vector3 timesTopLeft = new Vector3(Screen.width * 0.6f, Screen.height * 0.01f);
-			for(int i = 0; i < 200; ++i)
+			for(int i = 0; i < debugTimeDeltas.Length; ++i)
 			{
 				GUI.DrawTextureWithTexCoords(new Rect(timesTopLeft.x + (i*2), timesTopLeft.y, 2, 1000 * ((i == debugTimeIndex) ? 0.1f : debugTimeDeltas[i])), 
 												blackTexture, 
@@ -3467,7 +3465,7 @@ public class MenuManager : MonoBehaviour
 		// The loading bar fills over 17 s, then fades out over a quarter second. Continue is
 		// always available.
 		float delayForContinueButton = 17;
-		float loadingAnisimTime = Mathf.Clamp(timeInState / delayForContinueButton, 0, 1);
+		float loadingAnimTime = Mathf.Clamp(timeInState / delayForContinueButton, 0, 1);
 		float loadingAnimFade = 1.0f - Mathf.Clamp((timeInState - delayForContinueButton)*4, 0, 1);
 		if(loadingAnimFade > 0) {
 			GUI.DrawTexture(new Rect(0, 
@@ -3476,7 +3474,7 @@ public class MenuManager : MonoBehaviour
 								 buttonHeight * 0.4f * loadingAnimFade), blackTexture, ScaleMode.StretchToFill, true, 0, Color.black, 0, 0);
 			GUI.DrawTexture(new Rect(-10, 
 								 Screen.height - buttonHeight * 1.7f,
-								 10+Screen.width*loadingAnisimTime, 
+								 10+Screen.width*loadingAnimTime, 
 								 buttonHeight * 0.2f * loadingAnimFade), loadingTexture, ScaleMode.StretchToFill, true, 0, Color.white, 0, 0);
 		}
 		
@@ -3648,12 +3646,12 @@ public class MenuManager : MonoBehaviour
 
 		// The positive ending needs every fragment, including the last one that only the boss
 		// gives.
-		bool notDead = (GetCurrentSave().loreCount == GetCurrentSave().totalLoreCount);
+		bool allLoreFound = (GetCurrentSave().loreCount == GetCurrentSave().totalLoreCount);
 		int storiesComplete = GetCurrentSave().GetNumStoriesCompleted();
 
 		creditsStyle.normal.textColor = creditsStyle.active.textColor;
 
-		if(notDead)
+		if(allLoreFound)
 		{
 			GUI.Label(new Rect(leftpadding, y, Screen.width, creditsOffset), StringTable.Get("WINNER_POSITIVE"), creditsStyle);
 			y += creditsOffset;
