@@ -75,7 +75,7 @@ public class PlayerPicker : MonoBehaviour
     public void Init()
     {
         timeInLevel = 0;
-        hintTriggered = new bool[12];
+        hintTriggered = new bool[(int)Cell.eType.NumTypes];
         fov = fovMax;
         // Only layer 8 is hit by the second raycast used for the player's own tiles.
         terrainlayermask = (1 << 8);
@@ -174,7 +174,7 @@ public class PlayerPicker : MonoBehaviour
             HideHighlight();
         }
         // Toggles the parent object, so this picker must have a parent.
-        base.gameObject.transform.parent.gameObject.SetActive(!b);
+        gameObject.transform.parent.gameObject.SetActive(!b);
     }
 
     public void SetVictoryEffects(float weight)
@@ -327,7 +327,7 @@ public class PlayerPicker : MonoBehaviour
             }
 
             //Off bridge
-            if (base.gameObject.transform.position.y < 2.0f)
+            if (gameObject.transform.position.y < 2.0f)
             {
                 DrainEnergy(Time.deltaTime * 15);
             }
@@ -401,9 +401,9 @@ public class PlayerPicker : MonoBehaviour
                 cursorFaceOn.transform.position = clampVec;
                 cursorFaceOn.transform.LookAt(transform.position);
 
-                // Nearby hits share a seed that the effects manager receives for the looping
-                // energy effect.
-                int seed = ((((int)(hit.point.x)) * isle.size) + ((int)hit.point.z)) * 2; //en gros V3D + random non seedé alors qu'on aurait pu s'en passer
+                // Nearby hits share the guid that the effects manager keeps the looping energy
+                // effect under.
+                int guid = ((((int)(hit.point.x)) * isle.size) + ((int)hit.point.z)) * 2; //en gros V3D + random non seedé alors qu'on aurait pu s'en passer
                 Vector3 originOffset = transform.position + Vector3.up * -0.2f;
 
                 if (tgtCell != null)
@@ -477,7 +477,7 @@ public class PlayerPicker : MonoBehaviour
                                 else
                                     energyCurrent += isle.FeedCell(tgtCell, Time.deltaTime * menu.GetCurrentSave().stats.feedSpeed);
                                 Vector3 tgtForShooter = tgtPos + Vector3.up * -0.05f;
-                                menu.fx.TriggerLooping(FxManager.eFx.energySurge, seed, originOffset, tgtForShooter);
+                                menu.fx.TriggerLooping(FxManager.eFx.energySurge, guid, originOffset, tgtForShooter);
 
                                 magnet = true;
                             }
@@ -506,7 +506,7 @@ public class PlayerPicker : MonoBehaviour
                                     menu.FlashEnergy(menu.energyFullColor);
                                 else
                                     energyCurrent += drained;
-                                menu.fx.TriggerLooping(FxManager.eFx.energySurge, seed + 1, tgtPos, originOffset);
+                                menu.fx.TriggerLooping(FxManager.eFx.energySurge, guid + 1, tgtPos, originOffset);
 
                                 magnet = true;
                             }
