@@ -7,21 +7,18 @@ public class VideoSurface : MonoBehaviour {
     public VideoPlayer player;
     public RawImage image;
 
-    private RenderTexture text;
+    private RenderTexture renderTexture;
 
 	// Use this for initialization
 	void Start ()
     {
-        text = new RenderTexture((int)player.clip.width, (int)player.clip.height, 0);
-        player.targetTexture = text;
-        image.texture = text;
-
-        var tmp = image.transform.localScale;
-        image.transform.localScale = tmp;
+        renderTexture = new RenderTexture((int)player.clip.width, (int)player.clip.height, 0);
+        player.targetTexture = renderTexture;
+        image.texture = renderTexture;
 	}
 
     void OnDestroy()
     {
-        Destroy(text);
+        Destroy(renderTexture);
     }
 }
