@@ -78,10 +78,10 @@ public class Commands
                 Engine.SetAction(action, false);
                 return "";
             case "axis" when words.Length > 3 && Number(words[^1], out a) && Number(words[^2], out b):
-                string timed = string.Join(" ", words.Skip(1).Take(words.Length - 3));
-                Engine.SetAxis(timed, b);
+                string axisName = string.Join(" ", words.Skip(1).Take(words.Length - 3));
+                Engine.SetAxis(axisName, b);
                 Wait(a);
-                Engine.SetAxis(timed, 0f);
+                Engine.SetAxis(axisName, 0f);
                 return "";
             case "axis" when words.Length > 2 && Number(words[^1], out a):
                 Engine.SetAxis(string.Join(" ", words.Skip(1).Take(words.Length - 2)), a);

@@ -43,8 +43,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object
         {
-            GameObject go = Engine.Clone((GameObject)(Object)original, parent, position, rotation);
-            return (T)(Object)go;
+            return (T)(Object)Engine.Clone((GameObject)(Object)original, parent, position, rotation);
         }
     }
 
