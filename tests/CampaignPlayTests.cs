@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class CampaignJobTests
+public class CampaignPlayTests
 {
     // New Game seeds the map with the frame count, so every run starts on the same first island.
     static Play Level(bool cheats = false)
